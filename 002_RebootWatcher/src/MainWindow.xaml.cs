@@ -232,6 +232,7 @@ namespace RebootWatcher
                     LbCountDownTime.Foreground = new SolidColorBrush(Colors.Red);
                     BtMinimize.Visibility = Visibility.Collapsed;
                     BtTitleMinimize.Visibility = Visibility.Collapsed;
+                    BtTitleMinimize2.Visibility = Visibility.Collapsed;
                 }
             }
         }
