@@ -45,6 +45,9 @@ namespace RebootConfigurator
 		public MainWindow()
 		{
 			this.InitializeComponent();
+			// The language list's template creates the views, and the markup compiler cannot join
+			// their RemoveMe there; each view is joined when it loads.
+			EventManager.RegisterClassHandler(typeof(LanguageView), LoadedEvent, new RoutedEventHandler(this.LanguageView_Loaded));
 			this._allDays.ForEach(
 			                      x => this._weekdays.Add(
 			                                              new Weekday
@@ -64,6 +67,16 @@ namespace RebootConfigurator
 			this._settings.Languages.Add(new LanguageText());
 
 			this.DataContext = this._settings;
+		}
+
+		private void LanguageView_Loaded(
+			object sender,
+			RoutedEventArgs e)
+		{
+			// A view loads again on each return to its tab, so it is joined once.
+			var view = (LanguageView)sender;
+			view.RemoveMe -= this.LanguageView_RemoveMe;
+			view.RemoveMe += this.LanguageView_RemoveMe;
 		}
 
 		[SuppressMessage(
