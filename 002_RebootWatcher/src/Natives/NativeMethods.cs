@@ -8,11 +8,12 @@ using RebootWatcher.Common;
 namespace RebootWatcher.Natives
 {
     /// <summary>
-    /// Reaches the user's session from the SYSTEM instance: both calls need the rights of SYSTEM.
+    /// Reaches the user's session from the SYSTEM instance; Run needs the rights of SYSTEM.
     /// </summary>
     public static class NativeMethods
     {
         private const uint InvalidSessionId = 0xFFFFFFFF;
+        private const int WtsUserName = 5;
         private const uint MaximumAllowed = 0x02000000;
         private const int SecurityImpersonation = 2;
         private const int TokenPrimary = 1;
@@ -57,6 +58,12 @@ namespace RebootWatcher.Natives
         [DllImport("wtsapi32.dll", SetLastError = true)]
         private static extern bool WTSQueryUserToken(uint sessionId, out IntPtr token);
 
+        [DllImport("wtsapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        private static extern bool WTSQuerySessionInformation(IntPtr server, uint sessionId, int infoClass, out IntPtr buffer, out int bytesReturned);
+
+        [DllImport("wtsapi32.dll")]
+        private static extern void WTSFreeMemory(IntPtr memory);
+
         [DllImport("advapi32.dll", SetLastError = true)]
         private static extern bool DuplicateTokenEx(IntPtr existingToken, uint desiredAccess, IntPtr tokenAttributes,
             int impersonationLevel, int tokenType, out IntPtr newToken);
@@ -82,17 +89,18 @@ namespace RebootWatcher.Natives
         private static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
-        /// True when a user is logged on at the console session.
+        /// True when a user is logged on at the active console session: it has a user name.
         /// </summary>
         public static bool IsUserLoggedOn()
         {
             var sessionId = WTSGetActiveConsoleSessionId();
-            if (sessionId == InvalidSessionId || !WTSQueryUserToken(sessionId, out var token))
+            if (sessionId == InvalidSessionId || !WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsUserName, out var buffer, out _))
             {
                 return false;
             }
-            CloseHandle(token);
-            return true;
+            var userName = Marshal.PtrToStringUni(buffer);
+            WTSFreeMemory(buffer);
+            return !string.IsNullOrEmpty(userName);
         }
 
         /// <summary>
