@@ -131,12 +131,29 @@ namespace RebootConfigurator
 			if (fileDialog.ShowDialog() != true)
 				return;
 
+			// The file is read and its frame colour parsed before anything is cleared, so a file
+			// that is no settings file leaves the current settings as they are.
+			FullSettings settings;
+			Brush frameColor;
+			try
+			{
+				settings = SettingsUtils.ReadFromXmlFile<FullSettings>(fileDialog.FileName);
+				// FrameColor must be a string BrushConverter can parse, such as a colour name or
+				// "#AARRGGBB".
+				frameColor = (Brush)new BrushConverter().ConvertFrom(settings.FrameColor);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, fileDialog.FileName, MessageBoxButton.OK, MessageBoxImage.Error);
+				return;
+			}
+
 			// Selections are reset before loading so days from the previous file do not stay
 			// ticked.
 			this.ClearWeekdays();
 			this.DataContext = null;
 
-			this._settings = SettingsUtils.ReadFromXmlFile<FullSettings>(fileDialog.FileName);
+			this._settings = settings;
 
 			// Weekday has no change notifications, so flags are set while ItemsSource is detached
 			// and picked up when it is reattached.
@@ -146,10 +163,7 @@ namespace RebootConfigurator
 
 			this.WeekBox.ItemsSource = this._weekdays;
 
-			// FrameColor must be a string BrushConverter can parse, such as a colour name or
-			// "#AARRGGBB".
-			this.cpFrameColor.SelectedColor = (Brush)new BrushConverter().ConvertFrom(
-			                                                                          this._settings.FrameColor);
+			this.cpFrameColor.SelectedColor = frameColor;
 
 			this.DataContext = this._settings;
 			this.TbControl.IsEnabled = true;

@@ -48,9 +48,10 @@ namespace RebootWatcher
                 Environment.Exit(0);
             }
             // "DEBUG" is compared case-insensitively and skips the checks, so the window can be
-            // tested without a pending restart.
+            // tested without a pending restart. Only the arguments are searched, as the full
+            // command line holds the exe's path, which may contain "debug".
             if (!Environment.CommandLine.Contains(_startGuid) && 
-                !Environment.CommandLine.ToUpper().Contains("DEBUG"))
+                !string.Join(" ", e.Args).ToUpper().Contains("DEBUG"))
             {
                 if (Environment.CommandLine.Contains(_initGuid))
                 {

@@ -119,10 +119,13 @@ namespace RebootWatcher
         private void NotifyIcon_Click(object sender, EventArgs e)
         {
             // Setting Topmost on and then off brings the window to the front without keeping it
-            // above other windows.
+            // above other windows, except in the final state, where it has to stay on top.
             Topmost = true;
             Show();
-            Topmost = false;
+            if (!_finalState)
+            {
+                Topmost = false;
+            }
         }
 
         private void CustomLoad()

@@ -18,7 +18,7 @@ namespace RebootConfigurator.UserControls
 			// Only specific cultures with a non-empty name, such as "de-DE", are offered as
 			// language Ids.
 			this.IdBox.ItemsSource =
-				CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures)
+				CultureInfo.GetCultures(CultureTypes.SpecificCultures)
 					.Select(x => x.Name)
 					.Where(y => !string.IsNullOrEmpty(y))
 					.ToList();
