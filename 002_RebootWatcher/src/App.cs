@@ -91,8 +91,9 @@ namespace RebootWatcher
                 Globals.Log.Information("User instance returned exit code: '" + exitCode + "'");
                 // 100 is set by the window when the user agrees or the countdown ends, and 0
                 // replaces it when Windows itself is shutting down. 1 comes from the window when
-                // no language is configured. Only 100 gets the final countdown, and the other two
-                // restart the computer immediately.
+                // no language is configured, and 1073807364 (0x40010004) is the code of a process
+                // that Windows ends during shutdown. Only 100 gets the final countdown, and the
+                // other two restart the computer immediately.
                 if (exitCode == 100 || exitCode == 1 || exitCode == 1073807364)
                 {
                     Globals.Log.Information("User instance returned, restarting computer.");
